@@ -456,7 +456,8 @@ internal class MainForm : Form
             try
             {
                 string n = p.ProcessName;
-                if (n.StartsWith("FiveM", StringComparison.OrdinalIgnoreCase))
+                // FiveMBoost itself starts with "FiveM" too and is not the game's launcher.
+                if (n.StartsWith("FiveM", StringComparison.OrdinalIgnoreCase) && p.Id != self.Id)
                 {
                     five = true;
                     // fiveRunning is true for any FiveM process, including the launcher;
