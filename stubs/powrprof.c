@@ -2,7 +2,6 @@
    scheme is a GUID kept in ~/.config/powrprof-scheme; Balanced while there is no file. */
 #include <stdio.h>
 #include <stdlib.h>
-#include <string.h>
 
 typedef struct { unsigned int d1; unsigned short d2, d3; unsigned char d4[8]; } GUID;
 
