@@ -27,14 +27,15 @@ void main(){ vec2 p = gl_FragCoord.xy * 0.001; float a = t;
     public volatile string Status = "Стартира...";
     public volatile string Renderer = "";
     volatile bool run;
-    Thread th;
+    volatile Thread th;
 
     public bool Alive { get { return th != null && th.IsAlive; } }
 
     public void Start()
     {
         // A running worker is asked to stop and given up to 700 ms to release its window and
-        // context before a new one starts.
+        // context before a new one starts; one that is still busy then ends once it sees it is
+        // no longer th.
         if (th != null && th.IsAlive) { run = false; th.Join(700); }
         run = true;
         Status = "Стартира...";
@@ -141,7 +142,7 @@ void main(){ vec2 p = gl_FragCoord.xy * 0.001; float a = t;
             // (glFinish), после спим остатъка на прозореца.
             var sw = System.Diagnostics.Stopwatch.StartNew();
             float tt = 0f;
-            while (run)
+            while (run && th == Thread.CurrentThread)
             {
                 int duty = DutyPermille;
                 // Example: duty 600 gives 30 ms busy in each 50 ms window; below 20 permille
@@ -165,7 +166,7 @@ void main(){ vec2 p = gl_FragCoord.xy * 0.001; float a = t;
                 if (restMs > 0) Thread.Sleep((int)restMs);
                 else Thread.Sleep(1);
             }
-            Status = "Спряно";
+            if (th == Thread.CurrentThread) Status = "Спряно";
         }
         catch (Exception ex) { Status = "Грешка: " + ex.Message; Log.Write("gpu: " + ex.Message); }
         finally
