@@ -658,9 +658,12 @@ internal class MainForm : Form
                 });
                 g.FillRectangle(b, 8, 22, 16, 3); // корона
             }
-            // The icon is cloned so the returned Icon holds its own copy of the handle.
+            // The icon is cloned so the returned Icon holds its own copy of the handle; the
+            // handle from GetHicon is then destroyed.
             IntPtr h = bmp.GetHicon();
-            return (Icon)Icon.FromHandle(h).Clone();
+            Icon ic = (Icon)Icon.FromHandle(h).Clone();
+            Win.DestroyIcon(h);
+            return ic;
         }
     }
 

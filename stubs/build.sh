@@ -4,7 +4,8 @@
 set -e
 here=$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)
 mkdir -p "$here/out"
-for n in kernel32 user32 gdi32 powrprof; do gcc -shared -fPIC -O2 -o "$here/out/lib$n.so" "$here/$n.c"; done
+for n in kernel32 gdi32 powrprof; do gcc -shared -fPIC -O2 -o "$here/out/lib$n.so" "$here/$n.c"; done
+gcc -shared -fPIC -O2 -o "$here/out/libuser32.so" "$here/user32.c" -lgdiplus
 gcc -shared -fPIC -O2 -o "$here/out/libopengl32.so" "$here/opengl32.c" -lOSMesa
 # The game: FiveM's launcher and game process, programs that only wait (start: stubs/out/FiveM 600 &).
 cp /bin/sleep "$here/out/FiveM"
