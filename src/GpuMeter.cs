@@ -71,17 +71,17 @@ internal class GpuMeter
             string best = null; double bestScore = -1;
             foreach (var kv in engByLuid)
             {
-                double own2; ownByLuid.TryGetValue(kv.Key, out own2);
+                double ownOnAdapter; ownByLuid.TryGetValue(kv.Key, out ownOnAdapter);
                 // Own use is weighted by 1000, so any adapter this process draws on beats one with
                 // only other activity.
-                double score = own2 * 1000 + kv.Value;
+                double score = ownOnAdapter * 1000 + kv.Value;
                 if (score > bestScore) { bestScore = score; best = kv.Key; }
             }
             if (best == null) return false;
             // Per-process values are summed and can pass 100, so the total is capped.
             Total = Math.Min(100, engByLuid[best]);
-            double own3; ownByLuid.TryGetValue(best, out own3);
-            Own = Math.Min(Total, own3);
+            double ownOnBest; ownByLuid.TryGetValue(best, out ownOnBest);
+            Own = Math.Min(Total, ownOnBest);
             return true;
         }
         catch (Exception ex)
