@@ -46,13 +46,13 @@ void main(){ vec2 p = gl_FragCoord.xy * 0.001; float a = t;
     public void Stop() { run = false; }
 
     // wglGetProcAddress връща невалидна стойност, ако extension-ът не е наличен
-    static T Get<T>(string a, string b) where T : class
+    static T Get<T>(string name, string fallback) where T : class
     {
-        IntPtr p = Win.wglGetProcAddress(a); long v = p.ToInt64();
+        IntPtr p = Win.wglGetProcAddress(name); long v = p.ToInt64();
         // Values 0 to 3 and -1 count as failure because some drivers return them instead of null
         // for functions they lack; the second name is a fallback.
-        if (v == 0 || v == 1 || v == 2 || v == 3 || v == -1) { p = Win.wglGetProcAddress(b); v = p.ToInt64(); }
-        if (v == 0 || v == 1 || v == 2 || v == 3 || v == -1) throw new Exception("Липсва " + a);
+        if (v == 0 || v == 1 || v == 2 || v == 3 || v == -1) { p = Win.wglGetProcAddress(fallback); v = p.ToInt64(); }
+        if (v == 0 || v == 1 || v == 2 || v == 3 || v == -1) throw new Exception("Липсва " + name);
         return (T)(object)Marshal.GetDelegateForFunctionPointer(p, typeof(T));
     }
 
@@ -141,7 +141,7 @@ void main(){ vec2 p = gl_FragCoord.xy * 0.001; float a = t;
             // 50 ms прозорец: busyMs рисуваме, като чакаме GPU след всеки draw
             // (glFinish), после спим остатъка на прозореца.
             var sw = System.Diagnostics.Stopwatch.StartNew();
-            float tt = 0f;
+            float time = 0f;
             while (run && th == Thread.CurrentThread)
             {
                 int duty = DutyPermille;
@@ -153,8 +153,8 @@ void main(){ vec2 p = gl_FragCoord.xy * 0.001; float a = t;
                 {
                     while (run && sw.ElapsedMilliseconds - winStart < busyMs)
                     {
-                        tt += 0.013f;
-                        pUniform(uTime, tt);
+                        time += 0.013f;
+                        pUniform(uTime, time);
                         Win.glDrawArrays(Win.GL_TRIANGLES, 0, 3);
                         // glFinish waits for the GPU after each draw, so busy time measures real
                         // GPU work instead of queued commands.
